@@ -92,6 +92,8 @@ public class player_movements : MonoBehaviour
     private int osc = 0;
     private int msc = 0;
     public int DSPort = 50011;
+    public string publicIP = "8.8.8.8";
+    public string broadcastIP = IPAddress.Broadcast.ToString();
 
     private Thread thread;
     private Thread b1;
@@ -116,7 +118,7 @@ public class player_movements : MonoBehaviour
 
         using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP))
         {
-            socket.Connect("8.8.8.8", 65530);
+            socket.Connect(publicIP, 65530);
             IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
             localIP = endPoint.Address.ToString();
             socket.Close();
@@ -149,7 +151,7 @@ public class player_movements : MonoBehaviour
         UnityEngine.Debug.Log(broadcastMessage);
         UnityEngine.Debug.Log(localIP);
         UnityEngine.Debug.Log(localPort);
-        client1.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Broadcast, broadcastPort));
+        client1.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Parse(broadcastIP), broadcastPort));
         UnityEngine.Debug.Log("Broadcasting...");
 
         // Look for a response from a device
@@ -199,7 +201,7 @@ public class player_movements : MonoBehaviour
     public void StopBroadcasting()
     {
         byte[] stopBytes = Encoding.UTF8.GetBytes("shutdown");
-        client1.Send(stopBytes, stopBytes.Length, new IPEndPoint(IPAddress.Broadcast, broadcastPort));
+        client1.Send(stopBytes, stopBytes.Length, new IPEndPoint(IPAddress.Parse(broadcastIP), broadcastPort));
         client1.Close();
     }
 

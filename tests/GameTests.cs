@@ -1,0 +1,90 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Jobs 1, 7, 8, 10, 11 and 12: the menus, the keyboard, the ball, the bot and the camera.
+public class GameTests
+{
+    [Fact]
+    public void MainMenuPlayConnectsAndLoadsTheGameAndQuitQuits()
+    {
+        Game.Load(1);
+        Engine.Frame("Play");
+        Assert.Equal(1, Game.Logged("Python Connected"));
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        Assert.NotNull(Game.Find("Player"));
+
+        Game.Load(1);
+        Engine.Frame("Quit");
+        Assert.True(Engine.quit);
+    }
+
+    [Fact]
+    public void KeysSetThePlayersAnimationFlags()
+    {
+        Game.Load(0);
+        var animator = Game.Find("Player").GetComponent<Animator>();
+        Engine.Frame("w");
+        Assert.True(animator.GetBool("isMovingForward"));
+        Engine.Frame();
+        Assert.False(animator.GetBool("isMovingForward"));
+    }
+
+    [Fact]
+    public void EscapePausesAndDullsAndThePauseMenuResumesAndExits()
+    {
+        Game.Load(0);
+        using var other = Game.Opponent();
+        var menu = Game.Find("Pause Menu");
+        Assert.False(menu.activeInHierarchy);
+
+        Engine.Frame("escape");
+        Assert.True(menu.activeInHierarchy);
+        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(Game.Find("Player").GetComponent<player_movements>().dullColor, Camera.main.backgroundColor);
+
+        Engine.Frame("Resume");
+        Assert.False(menu.activeInHierarchy);
+        Assert.Equal(1, Time.timeScale);
+
+        Engine.Frame("escape");
+        Engine.Frame("Exit");
+        Assert.True(Engine.quit);
+    }
+
+    [Fact]
+    public void BallStopsAtAWallWithASoundAndSoundsOnTheRacket()
+    {
+        Game.Load(0);
+        var ball = Game.Find("Ball").GetComponent<Rigidbody>();
+        ball.position = new Vector3(0, 10, -47);
+        ball.velocity = new Vector3(0, 0, -20);
+        Assert.True(Game.Until(() => Game.Logged("Ball played a sound") == 1));
+        Assert.Equal(Vector3.zero, ball.velocity);
+
+        ball.position = Game.Find("Player").transform.position + new Vector3(0, 1.5f, 0);
+        Assert.True(Game.Until(() => Game.Logged("Ball played a sound") == 2));
+    }
+
+    [Fact]
+    public void BotFollowsTheBallSidewaysAndSendsItBack()
+    {
+        Game.Load(0);
+        var bot = Game.Find("Bot").transform;
+        var ball = Game.Find("Ball").GetComponent<Rigidbody>();
+        ball.position = new Vector3(5, 15, -45);
+        Assert.True(Game.Until(() => bot.position.x == 5));
+
+        ball.position = bot.position;
+        Engine.Frame();
+        Assert.Equal(bot.position.normalized * 13 + new Vector3(0, 10, 0), ball.velocity);
+    }
+
+    [Fact]
+    public void CameraFollowsThePlayerAtItsOffset()
+    {
+        Game.Load(0);
+        var camera = Game.Find("Main Camera").transform;
+        Assert.Equal(Game.Find("Player").transform.position + camera.GetComponent<Follow>().offset, camera.position);
+    }
+}
