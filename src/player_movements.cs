@@ -440,9 +440,9 @@ public class player_movements : MonoBehaviour
                 {
                     currentplayersend = v1;
                     string playersend = "PLAYER:" +
-                        (v1.x * -1).ToString("+00.00;-00.00") + ":" +
-                        v1.y.ToString("+00.00;-00.00") + ":" +
-                        (v1.z * -1).ToString("+00.00;-00.00") + ":" +
+                        (v1.x * -1).ToString("+00.00;-00.00;+00.00") + ":" +
+                        v1.y.ToString("+00.00;-00.00;+00.00") + ":" +
+                        (v1.z * -1).ToString("+00.00;-00.00;+00.00") + ":" +
                         "000000000000000000000000";
                     byte[] data = Encoding.ASCII.GetBytes($"{playersend}");
                     stream.Write(data, 0, data.Length);
@@ -501,6 +501,7 @@ public class player_movements : MonoBehaviour
 
     private void giveoppsc(int i)
     {
+        restart(i);
         osc += 1;
         string oppscore = $"SCORE:{osc:000}:";
         byte[] data = Encoding.ASCII.GetBytes(oppscore.PadRight(52, ' '));
@@ -717,12 +718,12 @@ public class player_movements : MonoBehaviour
                 }
                 UnityEngine.Debug.Log("ball force : " + sForce.x.ToString() + " " + sForce.y.ToString() + " " + sForce.z.ToString());
                 string playersend = "BALL:" +
-                        (bpos.x * -1).ToString("+000.00;-000.00") + ":" +
-                        bpos.y.ToString("+000.00;-000.00") + ":" +
-                        (bpos.z * -1).ToString("+000.00;-000.00") + ":" +
-                        (sForce.x * -1).ToString("+000.00;-000.00") + ":" +
-                        sForce.y.ToString("+000.00;-000.00") + ":" +
-                        (sForce.z * -1).ToString("+000.00;-000.00");
+                        (bpos.x * -1).ToString("+000.00;-000.00;+000.00") + ":" +
+                        bpos.y.ToString("+000.00;-000.00;+000.00") + ":" +
+                        (bpos.z * -1).ToString("+000.00;-000.00;+000.00") + ":" +
+                        (sForce.x * -1).ToString("+000.00;-000.00;+000.00") + ":" +
+                        sForce.y.ToString("+000.00;-000.00;+000.00") + ":" +
+                        (sForce.z * -1).ToString("+000.00;-000.00;+000.00");
                 byte[] data = Encoding.ASCII.GetBytes(playersend);
                 if (chance)
                 {

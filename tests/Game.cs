@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -75,6 +76,13 @@ static class Game
         return Encoding.ASCII.GetString(bytes);
     }
 
+    // The game's next message to the other game, its position updates passed over.
+    public static string Next(TcpClient other)
+    {
+        for (string message; ; )
+            if (!(message = Read(other, 52)).StartsWith("PLAYER")) return message.TrimEnd();
+    }
+
     // The other game, connected to this one's device port.
     public static TcpClient Opponent()
     {
@@ -83,4 +91,52 @@ static class Game
         Assert.StartsWith("PLAYER:", Read(other, 52));
         return other;
     }
+}
+
+// Plays the host server: answers the game's broadcast, takes its connection and reads its handshake.
+sealed class Host : IDisposable
+{
+    public readonly string broadcast, handshake;
+    readonly TcpClient game;
+
+    public Host()
+    {
+        using var broadcasts = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 12345));
+        broadcasts.Client.ReceiveTimeout = 5000;
+        var server = new TcpListener(IPAddress.Parse("127.0.0.2"), 0);
+        server.Start();
+        Game.Load(0);
+        var from = new IPEndPoint(IPAddress.Any, 0);
+        broadcast = Encoding.ASCII.GetString(broadcasts.Receive(ref from));
+        var answer = Encoding.ASCII.GetBytes($"BROADCAST:playerone:127.0.0.2:{((IPEndPoint)server.LocalEndpoint).Port}");
+        broadcasts.Send(answer, answer.Length, from);
+        game = Accept(server);
+        Game.Send(game, "HELLO");
+        var buffer = new byte[64];
+        handshake = Encoding.ASCII.GetString(buffer, 0, game.GetStream().Read(buffer));
+    }
+
+    public void Send(string message) => Game.Send(game, message);
+
+    // Has the game connect to another game, as the host's match-making does; returns that other game.
+    public TcpClient ConnectTo(int flag)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Send($"CONNECTTO:127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}:{flag}");
+        var other = Accept(listener);
+        Assert.Equal("PLAYER", Game.Read(other, 6));
+        return other;
+    }
+
+    static TcpClient Accept(TcpListener listener)
+    {
+        var client = listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5)).Result;
+        listener.Stop();
+        client.NoDelay = true;
+        client.ReceiveTimeout = 5000;
+        return client;
+    }
+
+    public void Dispose() => game.Dispose();
 }
