@@ -19,6 +19,8 @@ public class control : MonoBehaviour
 
         void Start()
         {
+            playButton.onClick.AddListener(Play);
+            pauseButton.onClick.AddListener(Pause);
             Play();
         }
 
@@ -29,6 +31,7 @@ public class control : MonoBehaviour
                 // Count up the score every frame
                 score++;
             }
+            scoreText.text = score.ToString();
         }
 
         public void ResetTheGame()

@@ -1,8 +1,9 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
-// Jobs 1, 7, 8, 10, 11 and 12: the menus, the keyboard, the ball, the bot and the camera.
+// Jobs 1 and 7 to 12: the menus, the keyboard, the score timer, the ball, the bot and the camera.
 public class GameTests
 {
     [Fact]
@@ -50,6 +51,28 @@ public class GameTests
         Engine.Frame("escape");
         Engine.Frame("Exit");
         Assert.True(Engine.quit);
+    }
+
+    [Fact]
+    public void ScoreTimerCountsStopsOnPauseGoesOnOnPlayAndResetReloads()
+    {
+        Game.Load(0);
+        var score = Game.Find("Score").GetComponent<Text>();
+        int first = int.Parse(score.text);
+        Engine.Frame();
+        Assert.Equal(first + 1, int.Parse(score.text));
+
+        Engine.Frame("Pause");
+        string paused = score.text;
+        Engine.Frame();
+        Assert.Equal(paused, score.text);
+
+        Engine.Frame("Play");
+        Assert.NotEqual(paused, score.text);
+
+        var timer = Game.Find("Score Timer");
+        Engine.Frame("Reset");
+        Assert.NotSame(timer, Game.Find("Score Timer"));
     }
 
     [Fact]
