@@ -27,7 +27,8 @@ public class Bot : MonoBehaviour
     void OnTriggerEnter(Collider other){
         if(other.CompareTag("Ball"))
         {
-            Vector3 horizontalDistance = transform.position;
+            Vector3 horizontalDistance = other.transform.position - transform.position;
+            horizontalDistance.y = 0;
             Vector3 normalizedhorizontalDistance = horizontalDistance.normalized;
             other.GetComponent<Rigidbody>().velocity = normalizedhorizontalDistance*force + new Vector3(0, 10, 0);
         }

@@ -55,6 +55,8 @@ public class PlayPauseMenu : MonoBehaviour
 
     public void MainMenu()
     {
+        Time.timeScale = 1f;
+        isPaused = false;
         SceneManager.LoadScene(0);
     }
 }

@@ -73,6 +73,7 @@ public class player_movements : MonoBehaviour
     public int unity2port = 50005;
     public int broadcastPort;
     private UdpClient client1;
+    private TcpListener DeviceServer;
     private string broadcastMessage;
     private string localIP;
     private int localPort;
@@ -82,6 +83,7 @@ public class player_movements : MonoBehaviour
     private Vector3 playersend = new Vector3(0, 0, 0);
     private Vector3 currentplayersend = new Vector3(0, 0, 0);
     private NetworkStream oplayer;
+    private readonly object sendLock = new object();
     public Color dullColor;
     private NetworkStream playerstream;
     private Vector3 bvel = new Vector3(0, 0, 0);
@@ -160,14 +162,15 @@ public class player_movements : MonoBehaviour
         {
             IPEndPoint remote = null;
             byte[] recBytes = client1.Receive(ref remote);
+            if (recBytes.Length == 0) break; // client1 is being closed
             string recMessage = Encoding.UTF8.GetString(recBytes);
             string[] receivedParts = recMessage.Split(':');
             string receivedTextMessage = receivedParts[0];
-            port = int.Parse(receivedParts[3]);
             UnityEngine.Debug.Log(recMessage);
 
             if (receivedTextMessage == broadcastMessage)
             {
+                port = int.Parse(receivedParts[3]);
                 if (port != localPort)
                 {
                     if (name == receivedParts[1])
@@ -224,7 +227,7 @@ public class player_movements : MonoBehaviour
     // Listen for device connection
     private void DeviceThreadServer()
     {
-        TcpListener DeviceServer = new TcpListener(IPAddress.Parse("0.0.0.0"), DSPort);
+        DeviceServer = new TcpListener(IPAddress.Parse("0.0.0.0"), DSPort);
         DeviceServer.Start();
         UnityEngine.Debug.Log("Device server started...");
 
@@ -445,7 +448,7 @@ public class player_movements : MonoBehaviour
                         (v1.z * -1).ToString("+00.00;-00.00;+00.00") + ":" +
                         "000000000000000000000000";
                     byte[] data = Encoding.ASCII.GetBytes($"{playersend}");
-                    stream.Write(data, 0, data.Length);
+                    lock (sendLock) stream.Write(data, 0, data.Length);
                 }
             }
         }
@@ -505,7 +508,7 @@ public class player_movements : MonoBehaviour
         osc += 1;
         string oppscore = $"SCORE:{osc:000}:";
         byte[] data = Encoding.ASCII.GetBytes(oppscore.PadRight(52, ' '));
-        oplayer.Write(data, 0, data.Length);
+        lock (sendLock) oplayer?.Write(data, 0, data.Length);
     }
 
     private void restart(int i)
@@ -727,7 +730,7 @@ public class player_movements : MonoBehaviour
                 byte[] data = Encoding.ASCII.GetBytes(playersend);
                 if (chance)
                 {
-                    oplayer.Write(data, 0, data.Length);
+                    lock (sendLock) oplayer?.Write(data, 0, data.Length);
                 }
                 roll = 0;
                 yaw = 0;
@@ -780,7 +783,7 @@ public class player_movements : MonoBehaviour
                         (0f).ToString("+000.00;-000.00") + ":" +
                         (0f).ToString("+000.00;-000.00") + ":" +
                         (0f).ToString("+000.00;-000.00"));
-            oplayer.Write(data, 0, data.Length);
+            lock (sendLock) oplayer?.Write(data, 0, data.Length);
 
             bforce = 1;
             forceflag = 0;
@@ -868,6 +871,7 @@ public class player_movements : MonoBehaviour
 
     public void MainMenu()
     {
+        Time.timeScale = 1f;
         SceneManager.LoadScene(0);
     }
 
@@ -876,6 +880,7 @@ public class player_movements : MonoBehaviour
         // Clean up any resources used for connecting to Host GUI/API server when the script is destroyed.
         client?.Close();
         client1?.Close();
+        DeviceServer?.Stop();
         thread?.Abort();
         b1?.Abort();
         a1?.Abort();

@@ -15,25 +15,21 @@ using Xunit;
 static class Game
 {
     static readonly StringWriter log = new StringWriter();
-    static int logFrom, devicePort = 50100;
+    static int logFrom;
 
     static Game()
     {
-        // Each game keeps a pool thread in its device listener's accept loop for good.
-        ThreadPool.SetMinThreads(64, 64);
         Console.SetOut(log);
         Console.SetError(Console.Out);
         Engine.scenes = Scenes.byIndex;
     }
 
-    // Loads a scene as a fresh start of the game would, and runs its first frame. Each game takes a new
-    // device port: a game that is gone keeps its device listener open, as it does in Unity.
+    // Loads a scene as a fresh start of the game would, and runs its first frame.
     public static void Load(int scene)
     {
         Engine.quit = false;
         Time.timeScale = 1;
         PlayPauseMenu.isPaused = false;
-        Scenes.devicePort = ++devicePort;
         lock (Console.Out) logFrom = log.GetStringBuilder().Length;
         Engine.LoadScene(scene);
         Engine.Frame();
@@ -82,15 +78,6 @@ static class Game
         for (string message; ; )
             if (!(message = Read(other, 52)).StartsWith("PLAYER")) return message.TrimEnd();
     }
-
-    // The other game, connected to this one's device port.
-    public static TcpClient Opponent()
-    {
-        var other = Connect(Scenes.devicePort);
-        Send(other, "PLAYER");
-        Assert.StartsWith("PLAYER:", Read(other, 52));
-        return other;
-    }
 }
 
 // Plays the host server: answers the game's broadcast, takes its connection and reads its handshake.
@@ -108,6 +95,8 @@ sealed class Host : IDisposable
         Game.Load(0);
         var from = new IPEndPoint(IPAddress.Any, 0);
         broadcast = Encoding.ASCII.GetString(broadcasts.Receive(ref from));
+        // Another game's shutdown comes first and is passed over.
+        broadcasts.Send(Encoding.ASCII.GetBytes("shutdown"), from);
         var answer = Encoding.ASCII.GetBytes($"BROADCAST:playerone:127.0.0.2:{((IPEndPoint)server.LocalEndpoint).Port}");
         broadcasts.Send(answer, answer.Length, from);
         game = Accept(server);

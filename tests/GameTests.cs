@@ -35,7 +35,6 @@ public class GameTests
     public void EscapePausesAndDullsAndThePauseMenuResumesAndExits()
     {
         Game.Load(0);
-        using var other = Game.Opponent();
         var menu = Game.Find("Pause Menu");
         Assert.False(menu.activeInHierarchy);
 
@@ -47,6 +46,14 @@ public class GameTests
         Engine.Frame("Resume");
         Assert.False(menu.activeInHierarchy);
         Assert.Equal(1, Time.timeScale);
+
+        // Main Menu while paused: the game loaded again runs, and its device server has the port.
+        Engine.Frame("escape");
+        Engine.Frame("Main Menu");
+        Engine.Frame();
+        Assert.Equal(1, Time.timeScale);
+        Assert.False(PlayPauseMenu.isPaused);
+        Assert.Equal(2, Game.Logged("Device server started..."));
 
         Engine.Frame("escape");
         Engine.Frame("Exit");
@@ -98,9 +105,10 @@ public class GameTests
         ball.position = new Vector3(5, 15, -45);
         Assert.True(Game.Until(() => bot.position.x == 5));
 
-        ball.position = bot.position;
+        // Back, away from the bot, whatever the height it comes at.
+        ball.position = bot.position + new Vector3(0, 2, -1.5f);
         Engine.Frame();
-        Assert.Equal(bot.position.normalized * 13 + new Vector3(0, 10, 0), ball.velocity);
+        Assert.Equal(new Vector3(0, 10, -13), ball.velocity);
     }
 
     [Fact]
