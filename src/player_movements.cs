@@ -49,7 +49,7 @@ public class player_movements : MonoBehaviour
     private int x1;
     private int y1;
     private int z1;
-    private int t2;
+    private int ballReceived;
     public float dy;
     public float dp;
     public float dr;
@@ -72,7 +72,7 @@ public class player_movements : MonoBehaviour
     public int port = 50000;
     public int unity2port = 50005;
     public int broadcastPort;
-    private UdpClient client1;
+    private UdpClient broadcastClient;
     private TcpListener DeviceServer;
     private string broadcastMessage;
     private string localIP;
@@ -98,8 +98,8 @@ public class player_movements : MonoBehaviour
     public string broadcastIP = IPAddress.Broadcast.ToString();
 
     private Thread thread;
-    private Thread b1;
-    private Thread a1;
+    private Thread broadcastThread;
+    private Thread connectThread;
     private Thread ballThread;
     private Thread DeviceThread;
     private Thread ReadClientThread;
@@ -140,12 +140,12 @@ public class player_movements : MonoBehaviour
     public void StartBroadcasting()
     {
 
-        client1 = new UdpClient();
+        broadcastClient = new UdpClient();
 
         // Set a client to allow broadcast and bind it to a port
 
-        client1.EnableBroadcast = true;
-        client1.Client.Bind(new IPEndPoint(IPAddress.Parse(localIP), broadcastPort));
+        broadcastClient.EnableBroadcast = true;
+        broadcastClient.Client.Bind(new IPEndPoint(IPAddress.Parse(localIP), broadcastPort));
 
         // Encode a message and broadcast it on the network
 
@@ -153,7 +153,7 @@ public class player_movements : MonoBehaviour
         UnityEngine.Debug.Log(broadcastMessage);
         UnityEngine.Debug.Log(localIP);
         UnityEngine.Debug.Log(localPort);
-        client1.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Parse(broadcastIP), broadcastPort));
+        broadcastClient.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Parse(broadcastIP), broadcastPort));
         UnityEngine.Debug.Log("Broadcasting...");
 
         // Look for a response from a device
@@ -161,8 +161,8 @@ public class player_movements : MonoBehaviour
         while (true)
         {
             IPEndPoint remote = null;
-            byte[] recBytes = client1.Receive(ref remote);
-            if (recBytes.Length == 0) break; // client1 is being closed
+            byte[] recBytes = broadcastClient.Receive(ref remote);
+            if (recBytes.Length == 0) break; // broadcastClient is being closed
             string recMessage = Encoding.UTF8.GetString(recBytes);
             string[] receivedParts = recMessage.Split(':');
             string receivedTextMessage = receivedParts[0];
@@ -177,8 +177,8 @@ public class player_movements : MonoBehaviour
                     {
                         IP = receivedParts[2];
                         UnityEngine.Debug.Log(recMessage);
-                        a1 = new Thread(new ThreadStart(f1));
-                        a1.Start();
+                        connectThread = new Thread(new ThreadStart(ConnectToServer));
+                        connectThread.Start();
                     }
                 }
             }
@@ -187,7 +187,7 @@ public class player_movements : MonoBehaviour
 
     }
 
-    private void f1()
+    private void ConnectToServer()
     {
         UnityEngine.Debug.Log("No while");
 
@@ -204,8 +204,8 @@ public class player_movements : MonoBehaviour
     public void StopBroadcasting()
     {
         byte[] stopBytes = Encoding.UTF8.GetBytes("shutdown");
-        client1.Send(stopBytes, stopBytes.Length, new IPEndPoint(IPAddress.Parse(broadcastIP), broadcastPort));
-        client1.Close();
+        broadcastClient.Send(stopBytes, stopBytes.Length, new IPEndPoint(IPAddress.Parse(broadcastIP), broadcastPort));
+        broadcastClient.Close();
     }
 
 
@@ -219,8 +219,8 @@ public class player_movements : MonoBehaviour
 
         BroadcastClient("BROADCAST", "playerone", 12345);
         DeviceThreadServer();
-        b1 = new Thread(new ThreadStart(StartBroadcasting));
-        b1.Start();
+        broadcastThread = new Thread(new ThreadStart(StartBroadcasting));
+        broadcastThread.Start();
 
 
     }
@@ -288,8 +288,8 @@ public class player_movements : MonoBehaviour
         stream = clientr.GetStream();
         
         while (clientr.Available <= 0) { }
-        int whatisit = stream.Read(data, 0, data.Length);
-        string responseData = Encoding.ASCII.GetString(data, 0, whatisit);
+        int greetingLength = stream.Read(data, 0, data.Length);
+        string responseData = Encoding.ASCII.GetString(data, 0, greetingLength);
         data = Encoding.ASCII.GetBytes("1:22:-22:-45:45:" + DSPort.ToString());
         stream.Write(data, 0, data.Length);
         byte[] buffer = new byte[62];
@@ -411,7 +411,7 @@ public class player_movements : MonoBehaviour
                         brecvvel.y = float.Parse(parts[5]);
                         brecvvel.z = float.Parse(parts[6]);
 
-                        t2 = 1;
+                        ballReceived = 1;
                     }
                     if(parts[0] == "SCORE")
                     {
@@ -662,11 +662,11 @@ public class player_movements : MonoBehaviour
             player2.transform.position = Vector3.Lerp(player2.transform.position, nextplayer, interpolationFactor);
 
             // apply force of opp players
-            if (t2 == 1)
+            if (ballReceived == 1)
             {
                 Ball.position = Vector3.Lerp(Ball.position, brecvpos, interpolationFactor);
                 Ball.AddForce(brecvvel, ForceMode.Impulse);
-                t2 = 0;
+                ballReceived = 0;
             }
 
             // If there's been less than a second, update the timer.
@@ -879,10 +879,10 @@ public class player_movements : MonoBehaviour
     {
         // Clean up any resources used for connecting to Host GUI/API server when the script is destroyed.
         client?.Close();
-        client1?.Close();
+        broadcastClient?.Close();
         DeviceServer?.Stop();
         thread?.Abort();
-        b1?.Abort();
-        a1?.Abort();
+        broadcastThread?.Abort();
+        connectThread?.Abort();
     }
 }
