@@ -34,7 +34,7 @@ public class player_movements : MonoBehaviour
     private Vector3 dist1;
     private Vector3 dist2;
     private Vector3 initialPos;
-    private Vector3 v1 = new Vector3(0, 0, 7);
+    private Vector3 trackedPosition = new Vector3(0, 0, 7);
     private Vector3 v2 = new Vector3(0, 0, 0);
     private Vector3 angv = new Vector3(0, 0, 0);
     private Vector3 ballpos = new Vector3(0, 0, 0);
@@ -44,7 +44,7 @@ public class player_movements : MonoBehaviour
     Vector3 pnext = new Vector3(0, 0, 0);
     Vector3 pnow = new Vector3(0, 0, 0);
     bool chance = false;
-    bool opf = false;
+    bool opponentConnected = false;
     private Vector3 prevplayer = new Vector3(0, 0, 0);
     private int x1;
     private int y1;
@@ -91,8 +91,8 @@ public class player_movements : MonoBehaviour
     private Vector3 brecvpos = new Vector3(0, 0, 0);
     private Vector3 brecvvel = new Vector3(0, 0, 0);
     public int cflag = -1;
-    private int osc = 0;
-    private int msc = 0;
+    private int opponentScore = 0;
+    private int myScore = 0;
     public int DSPort = 50011;
     public string publicIP = "8.8.8.8";
     public string broadcastIP = IPAddress.Broadcast.ToString();
@@ -312,9 +312,9 @@ public class player_movements : MonoBehaviour
 
                     if (parts[0] == "Player 1")
                     {
-                        v1.z = float.Parse(parts[1]);
-                        v1.y = float.Parse(parts[2]);
-                        v1.x = 1f - float.Parse(parts[3]);
+                        trackedPosition.z = float.Parse(parts[1]);
+                        trackedPosition.y = float.Parse(parts[2]);
+                        trackedPosition.x = 1f - float.Parse(parts[3]);
                     }
                     else if (parts[0] == "ROTATION")
                     {
@@ -415,7 +415,7 @@ public class player_movements : MonoBehaviour
                     }
                     if(parts[0] == "SCORE")
                     {
-                        msc = int.Parse(parts[1]);
+                        myScore = int.Parse(parts[1]);
                     }
                 }
 
@@ -432,20 +432,20 @@ public class player_movements : MonoBehaviour
     private void HandleClientWrite(NetworkStream stream)
     {
         oplayer = stream;
-        opf = true;
+        opponentConnected = true;
         try
         {
             // Send movement data to the client
             UnityEngine.Debug.Log("I will send...");
             while (true)
             {
-                if (Mathf.Abs((v1 - currentplayersend).magnitude / currentplayersend.magnitude) >= 0.05f)
+                if (Mathf.Abs((trackedPosition - currentplayersend).magnitude / currentplayersend.magnitude) >= 0.05f)
                 {
-                    currentplayersend = v1;
+                    currentplayersend = trackedPosition;
                     string playersend = "PLAYER:" +
-                        (v1.x * -1).ToString("+00.00;-00.00;+00.00") + ":" +
-                        v1.y.ToString("+00.00;-00.00;+00.00") + ":" +
-                        (v1.z * -1).ToString("+00.00;-00.00;+00.00") + ":" +
+                        (trackedPosition.x * -1).ToString("+00.00;-00.00;+00.00") + ":" +
+                        trackedPosition.y.ToString("+00.00;-00.00;+00.00") + ":" +
+                        (trackedPosition.z * -1).ToString("+00.00;-00.00;+00.00") + ":" +
                         "000000000000000000000000";
                     byte[] data = Encoding.ASCII.GetBytes($"{playersend}");
                     lock (sendLock) stream.Write(data, 0, data.Length);
@@ -502,11 +502,11 @@ public class player_movements : MonoBehaviour
 
     }
 
-    private void giveoppsc(int i)
+    private void giveOpponentScore(int i)
     {
         restart(i);
-        osc += 1;
-        string oppscore = $"SCORE:{osc:000}:";
+        opponentScore += 1;
+        string oppscore = $"SCORE:{opponentScore:000}:";
         byte[] data = Encoding.ASCII.GetBytes(oppscore.PadRight(52, ' '));
         lock (sendLock) oplayer?.Write(data, 0, data.Length);
     }
@@ -658,7 +658,7 @@ public class player_movements : MonoBehaviour
 
             // move towards next position (move=1)
             float interpolationFactor = elapsedTime / moveTime;
-            transform.position = Vector3.Lerp(this.transform.position, v1, interpolationFactor);
+            transform.position = Vector3.Lerp(this.transform.position, trackedPosition, interpolationFactor);
             player2.transform.position = Vector3.Lerp(player2.transform.position, nextplayer, interpolationFactor);
 
             // apply force of opp players
@@ -670,7 +670,7 @@ public class player_movements : MonoBehaviour
             }
 
             // If there's been less than a second, update the timer.
-            // Otherwise, if we go back to towards v1 again.
+            // Otherwise, if we go back to towards trackedPosition again.
             elapsedTime += Time.deltaTime;
             if (interpolationFactor >= 1.0f)
             {
@@ -805,27 +805,27 @@ public class player_movements : MonoBehaviour
             if (Ball.position.x >= -17 && Ball.position.x <= 17 && Ball.position.y >= 0 && Ball.position.y <= 5 && Ball.position.z >= -0.3 && Ball.position.z <= 0.3)
             {
                 UnityEngine.Debug.Log("NET HIT");
-                giveoppsc(1);
+                giveOpponentScore(1);
             }
             else if (Ball.position.y <= 0.5 && Ball.position.z <= 36 && Ball.position.z > -40)
             {
                 UnityEngine.Debug.Log("Opponent GROUND HIT ");
-                giveoppsc(1);
+                giveOpponentScore(1);
             }
             else if (Ball.position.z <= 20 && Ball.position.z >= 0 && Ball.position.y <= .5)
             {
                 UnityEngine.Debug.Log("Your GROUND HIT lol");
-                giveoppsc(1);
+                giveOpponentScore(1);
             }
             else if (Ball.position.y >= 50)
             {
                 UnityEngine.Debug.Log("CEIL HIT ");
-                giveoppsc(1);
+                giveOpponentScore(1);
             }
             else if (Ball.position.x <= -16 || Ball.position.x >= 16)
             {
                 UnityEngine.Debug.Log("LEFT OR RIGHT BOUNDARY HIT ");
-                giveoppsc(1);
+                giveOpponentScore(1);
             }
         }
         else
@@ -833,12 +833,12 @@ public class player_movements : MonoBehaviour
             if (Ball.position.z <= -36 && Ball.position.y <= 0.5)
             {
                 UnityEngine.Debug.Log("BALL FELL AFTER IMG LINE ");
-                giveoppsc(-1);
+                giveOpponentScore(-1);
             }
             else if (Ball.position.z <= -45)
             {
                 UnityEngine.Debug.Log("BALL CROSSED BACK LINE ");
-                giveoppsc(-1);
+                giveOpponentScore(-1);
             }
         }
 
