@@ -149,7 +149,7 @@ public class player_movements : MonoBehaviour
 
         // Encode a message and broadcast it on the network
 
-        byte[] sendBytes = Encoding.UTF8.GetBytes(string.Format($"{broadcastMessage}:{name}:{localIP}:{localPort}"));
+        byte[] sendBytes = Encoding.UTF8.GetBytes($"{broadcastMessage}:{name}:{localIP}:{localPort}");
         UnityEngine.Debug.Log(broadcastMessage);
         UnityEngine.Debug.Log(localIP);
         UnityEngine.Debug.Log(localPort);
@@ -227,7 +227,7 @@ public class player_movements : MonoBehaviour
     // Listen for device connection
     private void DeviceThreadServer()
     {
-        DeviceServer = new TcpListener(IPAddress.Parse("0.0.0.0"), DSPort);
+        DeviceServer = new TcpListener(IPAddress.Any, DSPort);
         DeviceServer.Start();
         UnityEngine.Debug.Log("Device server started...");
 
@@ -297,14 +297,11 @@ public class player_movements : MonoBehaviour
         {
             if (clientr.Available > 0)
             {
-                MemoryStream memoryStream = new MemoryStream();
-
                 int bytesRead;
                 
                 bytesRead = stream.Read(buffer, 0, buffer.Length);
-                memoryStream.Write(buffer, 0, bytesRead);
 
-                string receivedAllData = Encoding.ASCII.GetString(memoryStream.ToArray());
+                string receivedAllData = Encoding.ASCII.GetString(buffer, 0, bytesRead);
 
                 if (receivedAllData.Length > 0)
                 {
@@ -447,7 +444,7 @@ public class player_movements : MonoBehaviour
                         trackedPosition.y.ToString("+00.00;-00.00;+00.00") + ":" +
                         (trackedPosition.z * -1).ToString("+00.00;-00.00;+00.00") + ":" +
                         "000000000000000000000000";
-                    byte[] data = Encoding.ASCII.GetBytes($"{playersend}");
+                    byte[] data = Encoding.ASCII.GetBytes(playersend);
                     lock (sendLock) stream.Write(data, 0, data.Length);
                 }
             }
